@@ -12,7 +12,6 @@ using System.EnterpriseServices;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using Microsoft.ApplicationBlocks.Data;
 using EncDec = Encryption.Encryption;
 
 namespace Enlace
