@@ -24,23 +24,11 @@ namespace Enlace
 
 			this.Name = "MainForm";
 			this.Text = "Enlace";
-			Panel left = new Panel ();
-			left.Name = "leftPanel";
-			left.Dock = DockStyle.Left;
-			Splitter s1 = new Splitter ();
-			s1.Name = "s1";
-			s1.Dock = DockStyle.Left;
-			Panel bottom = new Panel ();
-			bottom.Name = "bottomPanel";
-			bottom.Dock = DockStyle.Bottom;
-			Splitter s2 = new Splitter ();
-			s2.Name = "s2";
-			s2.Dock = DockStyle.Bottom;
-			Panel center = new Panel ();
-			center.Name = "centerPanel";
-			center.Dock = DockStyle.Fill;
+			Splitter s1 = Docked (new Splitter (), "s1", DockStyle.Left);
+			Splitter s2 = Docked (new Splitter (), "s2", DockStyle.Bottom);
 			// Docking runs from the last control added to the first.
-			this.Controls.AddRange (new Control[] {center, s2, bottom, s1, left});
+			this.Controls.AddRange (new Control[] {Docked (new Panel (), "centerPanel", DockStyle.Fill), s2,
+				Docked (new Panel (), "bottomPanel", DockStyle.Bottom), s1, Docked (new Panel (), "leftPanel", DockStyle.Left)});
 
 			windowState.Parent = this;
 			windowState.RegistryPath = @"Software\Enlace";
@@ -53,6 +41,16 @@ namespace Enlace
 				Trace.Listeners.Insert (0, new TextWriterTraceListener (new StreamWriter ("Enlace.log", !resetLog)));
 				Trace.AutoFlush = true;
 			}
+		}
+
+		/// <summary>
+		/// Names the control, since PersistWindowState keys its registry values by control name.
+		/// </summary>
+		private static T Docked<T> (T control, string name, DockStyle dock) where T : Control
+		{
+			control.Name = name;
+			control.Dock = dock;
+			return control;
 		}
 
 		public void SaveState ()
