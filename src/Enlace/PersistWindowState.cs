@@ -64,6 +64,7 @@ namespace Enlace
             if (!m_allowSaveMinimized && m_windowState == FormWindowState.Minimized)
                 m_windowState = FormWindowState.Normal;
 			key.SetValue("WindowState", (int)m_windowState);
+			key.Close();
 		}
 
 		public MainForm Parent
@@ -156,14 +157,15 @@ namespace Enlace
 
                 foreach(Control ctl in m_parent.Controls)
                 {
-                    ctl.Width = (int)key.GetValue( ctl.Name + "Width" );
-                    ctl.Height = (int)key.GetValue( ctl.Name + "Height" );
-                    ctl.Top = (int)key.GetValue( ctl.Name + "Top" );
-                    ctl.Left = (int)key.GetValue( ctl.Name + "Left" );
+                    ctl.Width = (int)key.GetValue( ctl.Name + "Width", ctl.Width );
+                    ctl.Height = (int)key.GetValue( ctl.Name + "Height", ctl.Height );
+                    ctl.Top = (int)key.GetValue( ctl.Name + "Top", ctl.Top );
+                    ctl.Left = (int)key.GetValue( ctl.Name + "Left", ctl.Left );
                 }
 
-                s1.SplitPosition = (int)key.GetValue("S1");
-				s2.SplitPosition = (int)key.GetValue("S2");
+                s1.SplitPosition = (int)key.GetValue("S1", s1.SplitPosition);
+				s2.SplitPosition = (int)key.GetValue("S2", s2.SplitPosition);
+				key.Close();
 			}
 		}
 	}

@@ -11,6 +11,7 @@ using System.Net;
 using System.EnterpriseServices;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Security.Cryptography;
 using EncDec = Encryption.Encryption;
 
@@ -39,12 +40,12 @@ namespace Enlace
 
 		/// <summary>
 		/// Builds the error result: the exception message goes into the code attribute, the
-		/// friendly text into DisplayMessage and the stack trace into SupportMessage, all inserted
-		/// as raw text.
+		/// friendly text into DisplayMessage and the stack trace into SupportMessage, all escaped
+		/// for XML.
 		/// </summary>
 		private string MakeDoc (string friendly, Exception ex)
 		{
-			return @"<Enlace v=""1.0""><Result status=""error"" code=""" + ex.Message + @"""><DisplayMessage>" + friendly + @"</DisplayMessage><SupportMessage>" + ex.StackTrace + @"</SupportMessage></Result></Enlace>";
+			return @"<Enlace v=""1.0""><Result status=""error"" code=""" + SecurityElement.Escape (ex.Message) + @"""><DisplayMessage>" + SecurityElement.Escape (friendly) + @"</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) + @"</SupportMessage></Result></Enlace>";
 		}
 
 		/// <summary>
@@ -131,15 +132,15 @@ namespace Enlace
 
 
 		/// <summary>
-		/// Takes the process command line with its quotes removed and keeps everything up to and
-		/// including the last backslash. For example, "C:\App\host.exe" -x gives C:\App\. With no
-		/// backslash, LastIndexOf returns -1, the result is an empty string, and the file names are
-		/// then resolved against the current directory.
+		/// Takes the program's path, the first command-line argument, with its quotes removed and
+		/// keeps everything up to and including the last backslash. For example, C:\App\host.exe
+		/// gives C:\App\. With no backslash, LastIndexOf returns -1, the result is an empty string,
+		/// and the file names are then resolved against the current directory.
 		/// </summary>
 		private string GetPathApp()
 		{
 			string path="";
-			string command=Environment.CommandLine;
+			string command=Environment.GetCommandLineArgs()[0];
 			command=command.Replace("\"","");
 			// The ToLower call does not change where a backslash sits, so the index also holds for
 			// the original string.
@@ -210,7 +211,15 @@ namespace Enlace
 				XmlSerializer serializer = new XmlSerializer (System.Type.GetType ("SystemConfig"));
 
 				Log ("Deserializing systemconfig ");
-				SystemConfig  configInfo = (SystemConfig )serializer.Deserialize (xmlReader);
+				SystemConfig  configInfo;
+				try
+				{
+					configInfo = (SystemConfig )serializer.Deserialize (xmlReader);
+				}
+				finally
+				{
+					reader.Close ();
+				}
 
 				//Leemos el connection del NEL del archivo base
 				Log ("Reading ConexionNEL.xml");
@@ -249,12 +258,11 @@ namespace Enlace
 
 				Log ("Loading password from SystemStart");
 				string password ="";
-				// For SAINT or an empty Erp, the pwd attribute is used as it stands after the step
-				// above; any other ERP passes it through Decrypt here.
+				// The pwd attribute was decrypted above, so every ERP uses it as it stands.
 				if (Erp == "SAINT" || Erp == "") 
 					password=doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ;
 				else	
-					password=EncDec.Decrypt(doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ,pwd );
+					password=doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ;
 				
 
 				// Empty credentials are only logged; credentials and cookieJar are not created.
@@ -319,7 +327,15 @@ namespace Enlace
 				XmlSerializer serializer = new XmlSerializer (System.Type.GetType ("SystemConfig"));
 
 				Log ("Deserializing systemconfig ");
-				SystemConfig  configInfo = (SystemConfig )serializer.Deserialize (xmlReader);
+				SystemConfig  configInfo;
+				try
+				{
+					configInfo = (SystemConfig )serializer.Deserialize (xmlReader);
+				}
+				finally
+				{
+					reader.Close ();
+				}
 
 				//Leemos el connection del NEL del archivo base
 				Log ("Reading ConexionNEL.xml");
@@ -473,8 +489,8 @@ namespace Enlace
 				// Exceptions from InvokeMember arrive wrapped, so the support text prefers the
 				// inner message when one exists.
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>Error en UpdateStock</DisplayMessage><SupportMessage>" + (ex.InnerException != null ? ex.InnerException.Message : ex.Message) +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>Error en UpdateStock</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.InnerException != null ? ex.InnerException.Message : ex.Message) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 		}
@@ -543,8 +559,8 @@ namespace Enlace
 
 								
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>" + strFriendly + "</DisplayMessage><SupportMessage>" + ex.StackTrace +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>" + strFriendly + "</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 		}
@@ -576,8 +592,8 @@ namespace Enlace
 				resManager = null;
 
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>" + strFriendly + "</DisplayMessage><SupportMessage>" + ex.StackTrace +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>" + strFriendly + "</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 		}
@@ -599,8 +615,8 @@ namespace Enlace
 			catch (Exception ex)
 			{
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>Error en GetPrices</DisplayMessage><SupportMessage>" + ex.StackTrace +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>Error en GetPrices</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 			return result;
@@ -624,8 +640,8 @@ namespace Enlace
 			catch (Exception ex)
 			{
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>Error en GetPrices</DisplayMessage><SupportMessage>" + ex.StackTrace +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>Error en GetPrices</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 			return result;
@@ -648,15 +664,15 @@ namespace Enlace
 					// When there is no inner exception, this throws a NullReferenceException, and
 					// the catch below falls back to the outer exception.
 					return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.InnerException.Message +
-						"\"><DisplayMessage>Error en GetStoreID</DisplayMessage><SupportMessage>" + ex.InnerException.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.InnerException.Message) +
+						"\"><DisplayMessage>Error en GetStoreID</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.InnerException.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 				catch
 				{
 					return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-						"\"><DisplayMessage>Error en GetStoreID</DisplayMessage><SupportMessage>" + ex.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+						"\"><DisplayMessage>Error en GetStoreID</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 			}
@@ -688,15 +704,15 @@ namespace Enlace
 				try
 				{
 					result = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.InnerException.Message +
-						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + ex.InnerException.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.InnerException.Message) +
+						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.InnerException.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 				catch
 				{
 					result = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + ex.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 			}
@@ -726,15 +742,15 @@ namespace Enlace
 				try
 				{
 					result = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.InnerException.Message +
-						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + ex.InnerException.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.InnerException.Message) +
+						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.InnerException.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 				catch
 				{
 					result = "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + ex.StackTrace +
+						"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+						"\"><DisplayMessage>Error en UpdatePublishedPrice</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 						"</SupportMessage></Result></Enlace>"; 
 				}
 			}
@@ -759,8 +775,8 @@ namespace Enlace
 			catch (Exception ex)
 			{
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>Error en SetGlobalTaxes</DisplayMessage><SupportMessage>" + ex.StackTrace +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>Error en SetGlobalTaxes</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 			return result;
@@ -784,8 +800,8 @@ namespace Enlace
 			catch (Exception ex)
 			{
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + ex.Message +
-					"\"><DisplayMessage>Error tratando de envíar notificaciones a las comunidades</DisplayMessage><SupportMessage>" + (ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace) +
+					"<Enlace v=\"1.0\"><Result status=\"error\" code=\"" + SecurityElement.Escape (ex.Message) +
+					"\"><DisplayMessage>Error tratando de envíar notificaciones a las comunidades</DisplayMessage><SupportMessage>" + SecurityElement.Escape (ex.InnerException != null ? ex.InnerException.StackTrace : ex.StackTrace) +
 					"</SupportMessage></Result></Enlace>"; 
 			}
 		}

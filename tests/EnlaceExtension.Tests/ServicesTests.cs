@@ -61,6 +61,12 @@ namespace EnlaceExtension.Tests
 			services = Start ("StartUp.Xml", "SystemConfig.xml");
 			services.InitializeExtension ();
 			Assert.Null (services.credentials);
+
+			// StartUp.Xml's password is encrypted once for every ERP.
+			services = Start (Files);
+			File.WriteAllText ("StartUp.Xml", File.ReadAllText ("StartUp.Xml").Replace ("SAINT", "OTRO"));
+			services.InitializeExtension ();
+			Assert.Equal ("demo123", services.credentials.Password);
 		}
 
 		[Fact]
@@ -78,6 +84,11 @@ namespace EnlaceExtension.Tests
 			Services services = Start ();
 			Assert.Equal (OK, services.Initialize ("<SystemStart/>"));
 			Assert.Contains ("Ha ocurrido un error inicializando el sistema", services.Initialize ("<SystemStart>"));
+
+			// A saved key without the layout entries, as an older save leaves it.
+			Registry.CurrentUser.DeleteSubKeyTree (@"Software\Enlace", false);
+			Registry.CurrentUser.CreateSubKey (@"Software\Enlace").SetValue ("trace", "0");
+			Assert.Equal (OK, services.Initialize ("<SystemStart/>"));
 		}
 
 		[Fact]
