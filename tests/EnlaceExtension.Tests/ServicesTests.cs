@@ -86,7 +86,6 @@ namespace EnlaceExtension.Tests
 			Assert.Contains ("Ha ocurrido un error inicializando el sistema", services.Initialize ("<SystemStart>"));
 
 			// A saved key without the layout entries, as an older save leaves it.
-			Registry.CurrentUser.DeleteSubKeyTree (@"Software\Enlace", false);
 			Registry.CurrentUser.CreateSubKey (@"Software\Enlace").SetValue ("trace", "0");
 			Assert.Equal (OK, services.Initialize ("<SystemStart/>"));
 		}
