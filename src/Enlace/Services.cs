@@ -538,7 +538,7 @@ namespace Enlace
 				// The module type name is derived from the docType name by inserting a dot at
 				// index 7. For example, a name AbcdefgXyz becomes Sales.Abcdefg.Xyz. A name
 				// shorter than 7 characters throws, and the caller receives the error document.
-				DocType = "Sales." + trade.docType.ToString ().Insert (7, ".");
+				DocType = "Sales." + trade.docType.Insert (7, ".");
 
 				Type sales = Activator.CreateInstance("Sales", DocType).Unwrap().GetType();
 				object unknown = Activator.CreateInstance (sales);
@@ -547,7 +547,7 @@ namespace Enlace
 				// On success the input document is echoed back inside Result, with < and >
 				// replaced by entities.
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-				"<Enlace v=\"1.0\"><Result status=\"ok\">" + TradeDoc.ToString ().Replace (">","&gt;").Replace ("<","&lt;") + "</Result></Enlace>";
+				"<Enlace v=\"1.0\"><Result status=\"ok\">" + TradeDoc.Replace (">","&gt;").Replace ("<","&lt;") + "</Result></Enlace>";
 			}
 			catch (Exception ex)
 			{
@@ -576,14 +576,14 @@ namespace Enlace
 				trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
 				// Same derivation as the SAINT variant, but with .Zalsatix. inserted. For example,
 				// AbcdefgXyz becomes Sales.Abcdefg.Zalsatix.Xyz.
-				DocType = "Sales." + trade.docType.ToString ().Insert (7, ".Zalsatix.");
+				DocType = "Sales." + trade.docType.Insert (7, ".Zalsatix.");
 
 				Type sales = Activator.CreateInstance("Sales", DocType).Unwrap().GetType();
 				object unknown = Activator.CreateInstance (sales);
 
 				sales.InvokeMember("SendMessageToEnlace", BindingFlags.InvokeMethod, null, unknown, new object[]{TradeDoc, bIgnoreFromTo});
 				return "<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>" +
-				"<Enlace v=\"1.0\"><Result status=\"ok\">" + TradeDoc.ToString ().Replace (">","&gt;").Replace ("<","&lt;") + "</Result></Enlace>";
+				"<Enlace v=\"1.0\"><Result status=\"ok\">" + TradeDoc.Replace (">","&gt;").Replace ("<","&lt;") + "</Result></Enlace>";
 			}
 			catch (Exception ex)
 			{
@@ -610,7 +610,7 @@ namespace Enlace
 				Type catalog = Activator.CreateInstance("Catalog", "Catalog.Publications").Unwrap().GetType();
 				object unknown = Activator.CreateInstance (catalog);
 				
-				result = (string)catalog.InvokeMember("GetPrices", BindingFlags.InvokeMethod, null, unknown, new object[]{xml}).ToString ();
+				result = catalog.InvokeMember("GetPrices", BindingFlags.InvokeMethod, null, unknown, new object[]{xml}).ToString ();
 			}
 			catch (Exception ex)
 			{
@@ -635,7 +635,7 @@ namespace Enlace
 				Type catalog = Activator.CreateInstance("Catalog", "Catalog.Publications").Unwrap().GetType();
 				object unknown = Activator.CreateInstance (catalog);
 				
-				result = (string)catalog.InvokeMember("GetPrices", BindingFlags.InvokeMethod, null, unknown, new object[]{xml, user, password}).ToString ();
+				result = catalog.InvokeMember("GetPrices", BindingFlags.InvokeMethod, null, unknown, new object[]{xml, user, password}).ToString ();
 			}
 			catch (Exception ex)
 			{
@@ -655,7 +655,7 @@ namespace Enlace
 				Type catalog = Activator.CreateInstance("Catalog", "Catalog.Publications").Unwrap().GetType();
 				object unknown = Activator.CreateInstance (catalog);
 				
-				result = (string) catalog.InvokeMember("GetStoreIDFromDepositID", BindingFlags.InvokeMethod, null, unknown, new object[]{depositID}).ToString ();
+				result = catalog.InvokeMember("GetStoreIDFromDepositID", BindingFlags.InvokeMethod, null, unknown, new object[]{depositID}).ToString ();
 			}
 			catch (Exception ex)
 			{
@@ -696,7 +696,7 @@ namespace Enlace
 				
 				// The module's return value is discarded; success always yields the fixed message
 				// below.
-				result = (string) catalog.InvokeMember("UpdatePublishedPrice", BindingFlags.InvokeMethod, null, unknown, new object[]{productDoc}).ToString ();
+				result = catalog.InvokeMember("UpdatePublishedPrice", BindingFlags.InvokeMethod, null, unknown, new object[]{productDoc}).ToString ();
 				result = "<Enlace v=\"1.0\"><Result status=\"ok\" code=\"\"><DisplayMessage>Se publicaron los precios</DisplayMessage></Result></Enlace>";
 			}
 			catch (Exception ex)
@@ -734,7 +734,7 @@ namespace Enlace
 				
 				// Same pattern as UpdatePublishedPrice, calling UpdatePublishedPriceERP on the
 				// module instead.
-				result = (string) catalog.InvokeMember("UpdatePublishedPriceERP", BindingFlags.InvokeMethod, null, unknown, new object[]{productDoc}).ToString ();
+				result = catalog.InvokeMember("UpdatePublishedPriceERP", BindingFlags.InvokeMethod, null, unknown, new object[]{productDoc}).ToString ();
 				result = "<Enlace v=\"1.0\"><Result status=\"ok\" code=\"\"><DisplayMessage>Se publicaron los precios</DisplayMessage></Result></Enlace>";
 			}
 			catch (Exception ex)
