@@ -515,8 +515,7 @@ namespace Enlace
 			if (bChangeFromTo)
 			{
 				string transPort;
-				Trade trade = new Trade ();
-				trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
+				Trade trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
 
 				transPort = trade.to;
 				trade.to = trade.from;
@@ -533,7 +532,6 @@ namespace Enlace
 				
 			try
 			{			
-				trade = new Trade ();
 				trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
 				// The module type name is derived from the docType name by inserting a dot at
 				// index 7. For example, a name AbcdefgXyz becomes Sales.Abcdefg.Xyz. A name
@@ -572,7 +570,6 @@ namespace Enlace
 				
 			try
 			{			
-				trade = new Trade ();
 				trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
 				// Same derivation as the SAINT variant, but with .Zalsatix. inserted. For example,
 				// AbcdefgXyz becomes Sales.Abcdefg.Zalsatix.Xyz.
