@@ -514,12 +514,12 @@ namespace Enlace
 		{
 			if (bChangeFromTo)
 			{
-				string transPort;
+				string oldTo;
 				Trade trade = (Trade) Schema.GetClass(TradeDoc,typeof(Trade));
 
-				transPort = trade.to;
+				oldTo = trade.to;
 				trade.to = trade.from;
-				trade.from = transPort;
+				trade.from = oldTo;
 				TradeDoc = Schema.GetXml (trade);
 			}
 			return CreateTradeDocforSaintDll (TradeDoc, false);
