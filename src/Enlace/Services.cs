@@ -139,14 +139,12 @@ namespace Enlace
 		/// </summary>
 		private string GetPathApp()
 		{
-			string path="";
 			string command=Environment.GetCommandLineArgs()[0];
 			command=command.Replace("\"","");
 			// The ToLower call does not change where a backslash sits, so the index also holds for
 			// the original string.
 			int i=command.ToLower().LastIndexOf("\\");
-			path=command.Substring(0,i+1);
-			return path;
+			return command.Substring(0,i+1);
 		}
 
 		/// <summary>
@@ -811,9 +809,9 @@ namespace Enlace
 		private void Log(string message)
 		{
 			if (message != "")
-				Trace.WriteLineIf(true, "[" + DateTime.Now.ToString() + "] " + message);
+				Trace.WriteLine("[" + DateTime.Now.ToString() + "] " + message);
 			else
-				Trace.WriteLineIf(true, "");
+				Trace.WriteLine("");
 		}
 
 	}
