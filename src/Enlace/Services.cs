@@ -255,12 +255,8 @@ namespace Enlace
 				}	
 
 				Log ("Loading password from SystemStart");
-				string password ="";
 				// The pwd attribute was decrypted above, so every ERP uses it as it stands.
-				if (Erp == "SAINT" || Erp == "") 
-					password=doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ;
-				else	
-					password=doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ;
+				string password=doc.SelectSingleNode("/SystemStart/Identity/@pwd").InnerText ;
 				
 
 				// Empty credentials are only logged; credentials and cookieJar are not created.
